@@ -209,7 +209,7 @@ namespace TALTETRA.NotificationUtility
 							continue;
 						}
 
-						if (preference.NotificationMediumId == (int) NotificationMediumTypes.Hub)
+						if (preference.NotificationMediumId == (int) NotificationMediums.Hub)
 						{
 							var insertUser = "INSERT INTO [Notifications].[UserNotification] (UserId, NotificationId, NotificationMediumId, CreatedDate) " +
 							                 $"VALUES ({userId}, {notificationId}, {preference.NotificationMediumId}, '{DateTime.UtcNow.ToString("yyyy-MM-dd HH:mm:ss")}');";
@@ -221,7 +221,7 @@ namespace TALTETRA.NotificationUtility
 								throw new Exception("Failed to add UserNotification: SQL statement - " + insertUser);
 							}
 						}
-						else if (preference.NotificationMediumId == (int)NotificationMediumTypes.Email)
+						else if (preference.NotificationMediumId == (int)NotificationMediums.Email)
 						{
 							var emailRequest = new EmailRequest
 							{
@@ -235,7 +235,7 @@ namespace TALTETRA.NotificationUtility
 
 							SendEmailNotification(emailRequest);
 						}
-						else if (preference.NotificationMediumId == (int)NotificationMediumTypes.Text)
+						else if (preference.NotificationMediumId == (int)NotificationMediums.Text)
 						{
 							var textRequest = new TextRequest
 							{
