@@ -687,7 +687,11 @@ namespace TALTETRA.NotificationUtility
 
         public static IEnumerable<Type> Get()
         {
-            var cnString = "Data Source=db-server.example\\notifications,1433;User Id=<db-user>;Database=TALTETRAProjectTracker;Password=<db-password>;Connect Timeout=180;";
+            return Get("Data Source=db-server.example\\notifications,1433;User Id=<db-user>;Database=TALTETRAProjectTracker;Password=<db-password>;Connect Timeout=180;");
+        }
+
+        public static IEnumerable<Type> Get(string cnString)
+        {
             var result = new List<Type>();
             using (var dds = TALTETRA.DataStoreService.DataStoreService.Create(cnString))
             {

@@ -300,7 +300,7 @@ namespace TALTETRA.NotificationUtility
 			using (var dataService = DataStoreService.Create(ConnectionString))
 			{
 				var reader = dataService.Select("SELECT n.NotificationId, UserNotificationid, Title, Message, u.CreatedDate, CreatedBy, Item, ItemTypeId, IsViewed, ViewedDate, NotificationMediumId " +
-												"FROM [Notifications].[UserNotification] u JOIN [Notifications].[Notification] n on u.NotificationId = n.NotificationId where u.UserId = " + userId + $" {(afterDate.HasValue && afterDate.Value != DateTime.MinValue ? $" AND n.Date >= '{afterDate.Value}'" : String.Empty)}");
+												"FROM [Notifications].[UserNotification] u JOIN [Notifications].[Notification] n on u.NotificationId = n.NotificationId where u.UserId = " + userId + $" {(afterDate.HasValue && afterDate.Value != DateTime.MinValue ? $" AND n.Date >= '{afterDate.Value:yyyy-MM-dd HH:mm:ss}'" : String.Empty)}");
 
 				while (reader.Read())
 				{
@@ -375,7 +375,7 @@ namespace TALTETRA.NotificationUtility
 			using (var dataService = DataStoreService.Create(ConnectionString))
 			{
 				var reader = dataService.Select("SELECT n.NotificationId, ClientContactNotificationId, Title, Message, u.CreatedDate, CreatedBy, Item, ItemTypeId, IsViewed, ViewedDate, NotificationMediumId " +
-												"FROM [Notifications].[ClientContactNotification] u JOIN [Notifications].[Notification] n on u.NotificationId = n.NotificationId where u.ClientContactId = " + clientContactId + $" {(afterDate.HasValue ? $" AND n.Date >= '{afterDate.Value}'" : String.Empty)}");
+												"FROM [Notifications].[ClientContactNotification] u JOIN [Notifications].[Notification] n on u.NotificationId = n.NotificationId where u.ClientContactId = " + clientContactId + $" {(afterDate.HasValue ? $" AND n.Date >= '{afterDate.Value:yyyy-MM-dd HH:mm:ss}'" : String.Empty)}");
 
 				while (reader.Read())
 				{
