@@ -55,4 +55,22 @@ public static class Db
 
     public static long Count(string table, string column, int id) =>
         Exec($"SELECT COUNT(*) FROM Notifications.{table} WHERE {column} = @p0", id);
+
+    public static int HubUser()
+    {
+        var userId = User();
+        Prefer(userId, 1);
+        return userId;
+    }
+
+    /// <summary>A new type id that sends to the channel.</summary>
+    public static int TypeFor(int channelId)
+    {
+        var typeId = NewId();
+        Exec("INSERT INTO Notifications.ChannelType (ChannelTypeId, ChannelId) VALUES (@p0, @p1)", typeId, channelId);
+        return typeId;
+    }
+
+    public static void MakeOld(int notificationId) =>
+        Exec("UPDATE Notifications.Notification SET Date = @p0 WHERE NotificationId = @p1", new DateTime(2020, 1, 1), notificationId);
 }

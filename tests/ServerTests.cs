@@ -29,26 +29,18 @@ public class ServerTests
         }
     }
 
-    private static void MakeOld(int notificationId) =>
-        Db.Exec("UPDATE Notifications.Notification SET Date = @p0 WHERE NotificationId = @p1", new DateTime(2020, 1, 1), notificationId);
-
     [Fact]
     public void CreateNotificationReachesUsersDirectlyThroughChannelsAndTypesOnTheirDaysAndHours()
     {
-        var direct = Db.User();
-        var viaChannel = Db.User();
-        var viaType = Db.User();
+        var direct = Db.HubUser();
+        var viaChannel = Db.HubUser();
+        var viaType = Db.HubUser();
         var offToday = Db.User();
         var offHour = Db.User();
-        foreach (var user in new[] { direct, viaChannel, viaType })
-        {
-            Db.Prefer(user, (int)NotificationMediums.Hub);
-        }
         Db.Prefer(offToday, (int)NotificationMediums.Hub, skipDay: DateTime.UtcNow.DayOfWeek);
         var awayHours = DateTime.UtcNow.Hour < 12 ? ("13:00:00", "23:59:59") : ("00:00:00", "10:59:59");
         Db.Prefer(offHour, (int)NotificationMediums.Hub, start: awayHours.Item1, end: awayHours.Item2);
-        var type = Db.NewId();
-        Db.Exec("INSERT INTO Notifications.ChannelType (ChannelTypeId, ChannelId) VALUES (@p0, @p1)", type, Db.Channel(viaType));
+        var type = Db.TypeFor(Db.Channel(viaType));
         var contact = Db.NewId();
 
         Create(new NotificationRequest
@@ -71,11 +63,10 @@ public class ServerTests
     [Fact]
     public void HubNotificationsListWithAndWithoutAfterDateAndReadOne()
     {
-        var user = Db.User();
-        Db.Prefer(user, (int)NotificationMediums.Hub);
+        var user = Db.HubUser();
         CreateTwo(user.ToString(), "");
         var all = Service.GetHubNotifications(user);
-        MakeOld(all.Single(n => n.Title == "Old").Id);
+        Db.MakeOld(all.Single(n => n.Title == "Old").Id);
 
         var recent = Assert.Single(Service.GetHubNotifications(user, DateTime.UtcNow.Date));
         var one = Service.GetHubNotification(recent.UserNotificationId);
@@ -88,8 +79,7 @@ public class ServerTests
     [Fact]
     public void HubNotificationsCountAndMarkViewed()
     {
-        var user = Db.User();
-        Db.Prefer(user, (int)NotificationMediums.Hub);
+        var user = Db.HubUser();
         CreateTwo(user.ToString(), "");
         var first = Service.GetUnviewedHubNotifications(user)[0];
 
@@ -107,7 +97,7 @@ public class ServerTests
         var contact = Db.NewId();
         CreateTwo("", contact.ToString());
         var all = Service.GetServicePortalNotifications(contact);
-        MakeOld(all.Single(n => n.Title == "Old").Id);
+        Db.MakeOld(all.Single(n => n.Title == "Old").Id);
 
         Assert.Equal(2, all.Count);
         Assert.Equal("New", Assert.Single(Service.GetServicePortalNotifications(contact, DateTime.UtcNow.Date)).Title);

@@ -357,7 +357,7 @@ namespace TALTETRA.NotificationUtility
 
                 // The process-wide default proxy is replaced on every call, with local addresses
                 // not bypassed and an empty bypass list.
-                WebRequest.DefaultWebProxy = new WebProxy(NotificationConfiguration.ProxyUrl, false, new string[] { }, new NetworkCredential(NotificationConfiguration.ProxyUsername,NotificationConfiguration.ProxyPassword));
+                HttpClient.DefaultProxy = new WebProxy(NotificationConfiguration.ProxyUrl, false, new string[] { }, new NetworkCredential(NotificationConfiguration.ProxyUsername,NotificationConfiguration.ProxyPassword));
             }
 
             using HttpClient client = new HttpClient();
