@@ -85,11 +85,11 @@ public sealed class Proxy : IDisposable
                 stream.Write(Encoding.ASCII.GetBytes("HTTP/1.1 407 Proxy Authentication Required\r\nProxy-Authenticate: Basic realm=\"proxy\"\r\nContent-Length: 0\r\nConnection: close\r\n\r\n"));
                 return;
             }
+            Interlocked.Increment(ref Forwarded);
             var target = new Uri(head.Split(' ')[1]);
             using var server = new TcpClient(target.Host, target.Port);
             server.GetStream().Write(Encoding.ASCII.GetBytes(head.Replace(_expected, "Connection: close\r\n")));
             server.GetStream().CopyTo(stream);
-            Interlocked.Increment(ref Forwarded);
         }
     }
 

@@ -644,7 +644,7 @@ namespace TALTETRA.NotificationUtility
 			{
 				Username = "<smtp-username>",
 				Hashword = "<smtp-password>",
-				Host = "email-smtp.us-east-1.amazonaws.com",
+				Host = Environment.GetEnvironmentVariable("SMTP_HOST") ?? "email-smtp.us-east-1.amazonaws.com",
 				Port = 587,
 				Sender = "notifications@mail.example",
 			};
