@@ -44,7 +44,7 @@ if ! /usr/bin/python3 -c 'import aiosmtpd' 2>/dev/null; then
     DEBIAN_FRONTEND=noninteractive apt-get install -y -qq python3-aiosmtpd openssl ca-certificates >/dev/null
 fi
 CERT=/usr/local/share/ca-certificates/backend-smtp-localhost.crt
-if [ ! -f "$CERT" ]; then
+if [ ! -f "$CERT" ] || [ ! -f "$OUT/smtp.key" ]; then
     openssl req -x509 -newkey rsa:2048 -nodes -days 3650 -subj /CN=localhost -addext subjectAltName=DNS:localhost \
         -keyout "$OUT/smtp.key" -out "$CERT" 2>/dev/null
     update-ca-certificates >/dev/null 2>&1
