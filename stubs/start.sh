@@ -6,9 +6,9 @@ set -euo pipefail
 cd "$(dirname "$0")/.."
 DB_NAME=HubTest DB_USER=backend DB_PASSWORD=backend
 
-if ! command -v mariadbd >/dev/null; then
+if ! command -v mariadbd >/dev/null || ! /usr/bin/python3 -c 'import aiosmtpd' 2>/dev/null; then
     apt-get update -qq
-    DEBIAN_FRONTEND=noninteractive apt-get install -y -qq mariadb-server >/dev/null
+    DEBIAN_FRONTEND=noninteractive apt-get install -y -qq mariadb-server python3-aiosmtpd openssl ca-certificates >/dev/null
 fi
 
 if ! mariadb-admin ping --silent >/dev/null 2>&1; then
@@ -39,10 +39,6 @@ mkdir -p "$OUT"
 listening() { (exec 3<>"/dev/tcp/127.0.0.1/$1") 2>/dev/null; }
 wait_for() { for _ in $(seq 60); do listening "$1" && return; sleep 1; done; echo "nothing listens on $1" >&2; exit 1; }
 
-if ! /usr/bin/python3 -c 'import aiosmtpd' 2>/dev/null; then
-    apt-get update -qq
-    DEBIAN_FRONTEND=noninteractive apt-get install -y -qq python3-aiosmtpd openssl ca-certificates >/dev/null
-fi
 CERT=/usr/local/share/ca-certificates/backend-smtp-localhost.crt
 if [ ! -f "$CERT" ] || [ ! -f "$OUT/smtp.key" ]; then
     openssl req -x509 -newkey rsa:2048 -nodes -days 3650 -subj /CN=localhost -addext subjectAltName=DNS:localhost \
