@@ -11,7 +11,7 @@ var service = NotificationServerService.GetService(app.Configuration.GetConnecti
 var api = app.MapGroup("/api/Notification");
 api.MapGet("/", (string notificationtype, string? clientcontacts, string? users, string? channels, string? types, string? subject, string? message,
         string createdby, string? relateditem, string relateditemtype) =>
-    service.DecryptAndCreateNotification(notificationtype, clientcontacts!, users!, channels!, types!, subject!, message!, relateditem!, relateditemtype, createdby));
+    service.DecryptAndCreateNotification(notificationtype, clientcontacts, users, channels, types, subject, message, relateditem, relateditemtype, createdby));
 api.MapGet("/GetChannels/", () => service.GetChannels());
 api.MapGet("/GetHubNotifications/", (string userid, string? afterdate) => service.DecryptAndGetHubNotifications(userid, afterdate));
 api.MapGet("/GetHubNotification/", (string usernotificationid) => service.DecryptAndGetHubNotification(usernotificationid));
