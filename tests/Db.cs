@@ -10,7 +10,8 @@ public static class Db
 {
     public const string ConnectionString = "Data Source=127.0.0.1;Port=3306;User Id=backend;Password=backend;Database=HubTest";
 
-    private static int _nextId = Environment.TickCount & 0xFFFFFF;
+    private static int _nextId = (int)Exec("SELECT GREATEST((SELECT COALESCE(MAX(ClientContactId), 0) FROM Notifications.ClientContactNotification), " +
+                                           "(SELECT COALESCE(MAX(ChannelTypeId), 0) FROM Notifications.ChannelType))");
 
     /// <summary>A client contact or type id that no earlier run used.</summary>
     public static int NewId() => System.Threading.Interlocked.Increment(ref _nextId);

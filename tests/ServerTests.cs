@@ -133,7 +133,7 @@ public class ServerTests
     [Fact]
     public void AddReceiptKeepsAQuote()
     {
-        var item = Db.NewId().ToString();
+        var item = Guid.NewGuid().ToString();
 
         Service.AddReceipt("Generic", "it's done", "1,2", "Robot", item);
 
