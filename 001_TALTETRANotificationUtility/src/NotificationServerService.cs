@@ -23,7 +23,7 @@ namespace TALTETRA.NotificationUtility
 
 		public static INotificationServerService GetService()
 		{
-			return GetService(@"Data Source=db.example\instance,1433;User Id=<db-user>;Database=HubTest;Password=<db-password>;Connect Timeout=180;");
+			return GetService(Environment.GetEnvironmentVariable("NOTIFICATION_CONNECTION_STRING"));
 		}
 
 		public static INotificationServerService GetService(string connectionString)
@@ -642,8 +642,8 @@ namespace TALTETRA.NotificationUtility
 		{
 			var configuration = new EmailSmtpConfiguration
 			{
-				Username = "<smtp-username>",
-				Hashword = "<smtp-password>",
+				Username = Environment.GetEnvironmentVariable("SMTP_USERNAME"),
+				Hashword = Environment.GetEnvironmentVariable("SMTP_PASSWORD"),
 				Host = Environment.GetEnvironmentVariable("SMTP_HOST") ?? "email-smtp.us-east-1.amazonaws.com",
 				Port = 587,
 				Sender = "notifications@mail.example",
@@ -709,8 +709,8 @@ namespace TALTETRA.NotificationUtility
 
 			var smsService = new SmsService(new TALTETRA.API.SmsSender.Models.SmsConfiguration
 			{
-				AccessKey = "<aws-access-key>",
-				SecretKey = "<aws-secret-key>"
+				AccessKey = Environment.GetEnvironmentVariable("AWS_ACCESS_KEY_ID"),
+				SecretKey = Environment.GetEnvironmentVariable("AWS_SECRET_ACCESS_KEY")
 			});
 
 			foreach (var sms in smsList)
