@@ -56,9 +56,11 @@ public class SenderTests
         var text = "Text " + Guid.NewGuid();
 
         Assert.Equal("", service.SendMessage("555-0199", "short " + text));
-        service.SendMessage("(555) 010-0199", text);
+        Assert.True(Guid.TryParse(service.SendMessage("(555) 010-0199", text), out _));
+        service.SendMessage("1 (555) 010-0198", "coded " + text);
 
         Assert.Equal("+15550100199\t" + text, Arrived(text, mail: false));
+        Assert.Contains("+15550100198\tcoded " + text, File.ReadAllLines(Outbox));
         Assert.DoesNotContain(File.ReadAllLines(Outbox), l => l.Contains("short " + text));
     }
 

@@ -34,7 +34,7 @@ public class SmsService : ISmsService
             return "";
         }
 
-        var client = new AmazonSimpleNotificationServiceClient(
+        using var client = new AmazonSimpleNotificationServiceClient(
             new BasicAWSCredentials(
                 _smsConfig.AccessKey,
                 _smsConfig.SecretKey), 
@@ -45,11 +45,11 @@ public class SmsService : ISmsService
         request.MessageAttributes["AWS.SNS.SMS.SMSType"] = new MessageAttributeValue { StringValue = "Transactional", DataType = "String" };
         // A null message is published as an empty body.
         request.Message = message ?? "";                
-        // The US country code is always prepended, even when the digits already begin with 1.
-        request.PhoneNumber = "+1" + unformattedPhoneNumber;
+        // The US country code is prepended unless the eleven digits already begin with it.
+        request.PhoneNumber = (unformattedPhoneNumber.Length == 11 && unformattedPhoneNumber[0] == '1' ? "+" : "+1") + unformattedPhoneNumber;
         
-        var task = client.PublishAsync(request).ConfigureAwait(false);
+        var response = client.PublishAsync(request).ConfigureAwait(false).GetAwaiter().GetResult();
         
-        return task.ToString();
+        return response.MessageId;
     }
 }
