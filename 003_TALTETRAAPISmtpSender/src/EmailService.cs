@@ -10,14 +10,14 @@ namespace TALTETRA.API.SmtpSender
 
         public void SendEmail(string to, IEmailModel message) {
 
-            SmtpClient smtp = new SmtpClient(_smtpConfig.Host, _smtpConfig.Port);
+            using SmtpClient smtp = new SmtpClient(_smtpConfig.Host, _smtpConfig.Port);
             smtp.Credentials = new NetworkCredential(_smtpConfig.Username, _smtpConfig.Hashword);
             // The connection is always encrypted; the configured port must accept a secure
             // connection.
             smtp.EnableSsl = true;
             // IsBodyHtml makes clients render the body as HTML; without it the markup would show
             // as plain text.
-            var mail = new MailMessage(_smtpConfig.Sender, to, message.GetSubject(), message.GetHtmlBody()) { IsBodyHtml = true };
+            using var mail = new MailMessage(_smtpConfig.Sender, to, message.GetSubject(), message.GetHtmlBody()) { IsBodyHtml = true };
             smtp.Send(mail);
         }
     }
