@@ -29,7 +29,7 @@ GRANT ALL ON dbo.* TO '$DB_USER'@'%';
 GRANT ALL ON $DB_NAME.* TO '$DB_USER'@'%';
 CREATE FUNCTION IF NOT EXISTS $DB_NAME.GETUTCDATE() RETURNS DATETIME RETURN UTC_TIMESTAMP();
 SQL
-mariadb < 001_TALTETRANotificationUtility/sql/schema.sql
+mariadb < TALTETRA.NotificationUtility/sql/schema.sql
 
 # The SMTP server: Debian's aiosmtpd on 127.0.0.1:587 with STARTTLS, a self-signed certificate for
 # localhost that the system trusts, each mail written to the Maildir $OUT/mail.

@@ -26,7 +26,7 @@ public sealed class Api : IDisposable
         {
             root = Path.GetDirectoryName(root)!;
         }
-        _process = Process.Start(new ProcessStartInfo("dotnet", $"run --no-build --project 006_TALTETRAAPINotification --urls {Url}") { WorkingDirectory = root })!;
+        _process = Process.Start(new ProcessStartInfo("dotnet", $"run --no-build --project TALTETRA.API.Notification --urls {Url}") { WorkingDirectory = root })!;
         for (var i = 0; i < 150; i++)
         {
             try
