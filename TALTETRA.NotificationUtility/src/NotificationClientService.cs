@@ -443,8 +443,8 @@ namespace TALTETRA.NotificationUtility
         /// </summary>
         public static EmailRequest ParseRequest(string arguments)
         {
-            var users = (List<int>?)null;
-            var emailAddresses = (List<string>?)null;
+            List<int> users = null;
+            List<string> emailAddresses = null;
             var subject = string.Empty;
             var message = string.Empty;
 
@@ -517,9 +517,9 @@ namespace TALTETRA.NotificationUtility
 
         public static HubRequest ParseRequest(string arguments)
         {
-            var type = (Type?)null;
-            var users = (List<int>?)null;
-            var channels = (List<Channel>?)null;
+            Type type = null;
+            List<int> users = null;
+            List<Channel> channels = null;
             var title = string.Empty;
             var message = string.Empty;
             foreach (var argument in arguments.Split(';'))
@@ -620,9 +620,9 @@ namespace TALTETRA.NotificationUtility
 
         public static TextRequest ParseRequest(string arguments)
         {
-            var users = (List<int>?)null;
+            List<int> users = null;
             // Phones stays null when no "&phoneNumbers=" argument is present.
-            var phones = (List<string>)null!;
+            List<string> phones = null;
             var message = string.Empty;
             foreach (var argument in arguments.Split(';'))
             {

@@ -137,7 +137,7 @@ namespace TALTETRA.NotificationUtility
 				using var dataService1 = DataStoreService.Create(ConnectionString);
 
 				var insertRoot = $"INSERT INTO [Notifications].[Notification] (NotificationTypeId, Title, Message, Item, ItemTypeId, CreatedDate, CreatedBy) " +
-				                 $"VALUES ({((int)notificationType)}, '{subject?.Replace("'", "''")}', '{message?.Replace("'", "''")}', '{relatedItem?.Replace("'", "''")}', {(int)relatedItemTypeId}, '{DateTime.UtcNow.ToString("yyyy-MM-dd HH:mm:ss")}', {createdBy});";
+				                 $"VALUES ({(int)notificationType}, '{subject?.Replace("'", "''")}', '{message?.Replace("'", "''")}', '{relatedItem?.Replace("'", "''")}', {(int)relatedItemTypeId}, '{DateTime.UtcNow.ToString("yyyy-MM-dd HH:mm:ss")}', {createdBy});";
 
 				var notificationId = dataService1.Insert(insertRoot);
 
@@ -178,8 +178,8 @@ namespace TALTETRA.NotificationUtility
 								SendThursday = bool.Parse(preferenceReader["SendThursday"].ToString()),
 								SendFriday = bool.Parse(preferenceReader["SendFriday"].ToString()),
 								SendSaturday = bool.Parse(preferenceReader["SendSaturday"].ToString()),
-								AvailabilityStartTime = System.TimeSpan.Parse(preferenceReader["AvailabilityStartTime"].ToString()),
-								AvailabilityEndTime = System.TimeSpan.Parse(preferenceReader["AvailabilityEndTime"].ToString())
+								AvailabilityStartTime = TimeSpan.Parse(preferenceReader["AvailabilityStartTime"].ToString()),
+								AvailabilityEndTime = TimeSpan.Parse(preferenceReader["AvailabilityEndTime"].ToString())
 							};
 
 							notificationMediumList.Add(preference);
@@ -276,7 +276,7 @@ namespace TALTETRA.NotificationUtility
 					channel.RobotId = channelReader["RobotId"] != DBNull.Value ? int.Parse(channelReader["RobotId"].ToString()) : null;
 					channel.CreatedDate = DateTime.Parse(channelReader["CreatedDate"].ToString());
 					channel.CreatedBy = int.Parse(channelReader["CreatedBy"].ToString());
-					channel.ModifiedDate = channelReader["ModifiedDate"] != DBNull.Value ? DateTime.Parse(channelReader["ModifiedDate"].ToString()) : (DateTime?) null;
+					channel.ModifiedDate = channelReader["ModifiedDate"] != DBNull.Value ? DateTime.Parse(channelReader["ModifiedDate"].ToString()) : null;
 					channel.ModifiedBy = channelReader["ModifiedBy"] != DBNull.Value ? int.Parse(channelReader["ModifiedBy"].ToString()) : null;
 
 					channels.Add(channel);
@@ -288,7 +288,7 @@ namespace TALTETRA.NotificationUtility
 
 		public List<Notification> DecryptAndGetHubNotifications(string encryptedUserId, string encryptedAfterDate = null)
 		{
-			DateTime? afterDate = string.IsNullOrWhiteSpace(encryptedAfterDate) ? null : (DateTime?)DateTime.Parse(EncryptionUtility.Decrypt(encryptedAfterDate));
+			DateTime? afterDate = string.IsNullOrWhiteSpace(encryptedAfterDate) ? null : DateTime.Parse(EncryptionUtility.Decrypt(encryptedAfterDate));
 			int userId = int.Parse(EncryptionUtility.Decrypt(encryptedUserId));
 			return GetHubNotifications(userId, afterDate);
 		}
@@ -311,11 +311,11 @@ namespace TALTETRA.NotificationUtility
 					notification.Title = reader["Title"].ToString();
 					notification.Message = reader["Message"].ToString();
 					notification.CreatedDate = DateTime.Parse(reader["CreatedDate"].ToString());
-					notification.CreatedBy = reader["CreatedBy"] != DBNull.Value ? int.Parse(reader["CreatedBy"].ToString()) : (int?) null;
+					notification.CreatedBy = reader["CreatedBy"] != DBNull.Value ? int.Parse(reader["CreatedBy"].ToString()) : null;
 					notification.RelatedItem = reader["Item"].ToString();
 					notification.RelatedItemTypeId = reader["ItemTypeId"] != DBNull.Value ? int.Parse(reader["ItemTypeId"].ToString()) : 0;
 					notification.IsViewed = bool.Parse(reader["IsViewed"].ToString());
-					notification.ViewedDate = reader["ViewedDate"] != DBNull.Value ? DateTime.Parse(reader["ViewedDate"].ToString()) : (DateTime?)null;
+					notification.ViewedDate = reader["ViewedDate"] != DBNull.Value ? DateTime.Parse(reader["ViewedDate"].ToString()) : null;
 					notification.NotificationMediumId = int.Parse(reader["NotificationMediumId"].ToString());
 
 					notifications.Add(notification);
@@ -349,11 +349,11 @@ namespace TALTETRA.NotificationUtility
 					notification.Title = reader["Title"].ToString();
 					notification.Message = reader["Message"].ToString();
 					notification.CreatedDate = DateTime.Parse(reader["CreatedDate"].ToString());
-					notification.CreatedBy = reader["CreatedBy"] != DBNull.Value ? int.Parse(reader["CreatedBy"].ToString()) : (int?)null;
+					notification.CreatedBy = reader["CreatedBy"] != DBNull.Value ? int.Parse(reader["CreatedBy"].ToString()) : null;
 					notification.RelatedItem = reader["Item"].ToString();
 					notification.RelatedItemTypeId = reader["ItemTypeId"] != DBNull.Value ? int.Parse(reader["ItemTypeId"].ToString()) : 0;
 					notification.IsViewed = bool.Parse(reader["IsViewed"].ToString());
-					notification.ViewedDate = reader["ViewedDate"] != DBNull.Value ? DateTime.Parse(reader["ViewedDate"].ToString()) : (DateTime?)null;
+					notification.ViewedDate = reader["ViewedDate"] != DBNull.Value ? DateTime.Parse(reader["ViewedDate"].ToString()) : null;
 					notification.NotificationMediumId = int.Parse(reader["NotificationMediumId"].ToString());
 				}
 			}
@@ -363,7 +363,7 @@ namespace TALTETRA.NotificationUtility
 
 		public List<Notification> DecryptAndGetServicePortalNotifications(string encryptedClientContactId, string encryptedAfterDate = null)
 		{
-			DateTime? afterDate = string.IsNullOrWhiteSpace(encryptedAfterDate) ? null : (DateTime?) DateTime.Parse(EncryptionUtility.Decrypt(encryptedAfterDate));
+			DateTime? afterDate = string.IsNullOrWhiteSpace(encryptedAfterDate) ? null : DateTime.Parse(EncryptionUtility.Decrypt(encryptedAfterDate));
 			int clientContactId = int.Parse(EncryptionUtility.Decrypt(encryptedClientContactId));
 			return GetServicePortalNotifications(clientContactId, afterDate);
 		}
@@ -386,11 +386,11 @@ namespace TALTETRA.NotificationUtility
 					notification.Title = reader["Title"].ToString();
 					notification.Message = reader["Message"].ToString();
 					notification.CreatedDate = DateTime.Parse(reader["CreatedDate"].ToString());
-					notification.CreatedBy = reader["CreatedBy"] != DBNull.Value ? int.Parse(reader["CreatedBy"].ToString()) : (int?)null;
+					notification.CreatedBy = reader["CreatedBy"] != DBNull.Value ? int.Parse(reader["CreatedBy"].ToString()) : null;
 					notification.RelatedItem = reader["Item"].ToString();
 					notification.RelatedItemTypeId = reader["ItemTypeId"] != DBNull.Value ? int.Parse(reader["ItemTypeId"].ToString()) : 0;
 					notification.IsViewed = bool.Parse(reader["IsViewed"].ToString());
-					notification.ViewedDate = reader["ViewedDate"] != DBNull.Value ? DateTime.Parse(reader["ViewedDate"].ToString()) : (DateTime?)null;
+					notification.ViewedDate = reader["ViewedDate"] != DBNull.Value ? DateTime.Parse(reader["ViewedDate"].ToString()) : null;
 					notification.NotificationMediumId = int.Parse(reader["NotificationMediumId"].ToString());
 
 					notifications.Add(notification);
@@ -425,11 +425,11 @@ namespace TALTETRA.NotificationUtility
 					notification.Title = reader["Title"].ToString();
 					notification.Message = reader["Message"].ToString();
 					notification.CreatedDate = DateTime.Parse(reader["CreatedDate"].ToString());
-					notification.CreatedBy = reader["CreatedBy"] != DBNull.Value ? int.Parse(reader["CreatedBy"].ToString()) : (int?)null;
+					notification.CreatedBy = reader["CreatedBy"] != DBNull.Value ? int.Parse(reader["CreatedBy"].ToString()) : null;
 					notification.RelatedItem = reader["Item"].ToString();
 					notification.RelatedItemTypeId = reader["ItemTypeId"] != DBNull.Value ? int.Parse(reader["ItemTypeId"].ToString()) : 0;
 					notification.IsViewed = bool.Parse(reader["IsViewed"].ToString());
-					notification.ViewedDate = reader["ViewedDate"] != DBNull.Value ? DateTime.Parse(reader["ViewedDate"].ToString()) : (DateTime?)null;
+					notification.ViewedDate = reader["ViewedDate"] != DBNull.Value ? DateTime.Parse(reader["ViewedDate"].ToString()) : null;
 					notification.NotificationMediumId = int.Parse(reader["NotificationMediumId"].ToString());
 					notifications.Add(notification);
 				}
@@ -463,11 +463,11 @@ namespace TALTETRA.NotificationUtility
 					notification.Title = reader["Title"].ToString();
 					notification.Message = reader["Message"].ToString();
 					notification.CreatedDate = DateTime.Parse(reader["CreatedDate"].ToString());
-					notification.CreatedBy = reader["CreatedBy"] != DBNull.Value ? int.Parse(reader["CreatedBy"].ToString()) : (int?)null;
+					notification.CreatedBy = reader["CreatedBy"] != DBNull.Value ? int.Parse(reader["CreatedBy"].ToString()) : null;
 					notification.RelatedItem = reader["Item"].ToString();
 					notification.RelatedItemTypeId = reader["ItemTypeId"] != DBNull.Value ? int.Parse(reader["ItemTypeId"].ToString()) : 0;
 					notification.IsViewed = bool.Parse(reader["IsViewed"].ToString());
-					notification.ViewedDate = reader["ViewedDate"] != DBNull.Value ? DateTime.Parse(reader["ViewedDate"].ToString()) : (DateTime?)null;
+					notification.ViewedDate = reader["ViewedDate"] != DBNull.Value ? DateTime.Parse(reader["ViewedDate"].ToString()) : null;
 					notification.NotificationMediumId = int.Parse(reader["NotificationMediumId"].ToString());
 					notifications.Add(notification);
 				}
