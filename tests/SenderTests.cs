@@ -39,7 +39,7 @@ public class SenderTests
     public void SendEmailDeliversAnHtmlMail()
     {
         var subject = "Subject " + Guid.NewGuid();
-        var service = new EmailService(new EmailSmtpConfiguration { Host = "localhost", Port = 587, Username = "user", Hashword = "secret", Sender = "notifications@mail.example" });
+        var service = new EmailService(new EmailSmtpConfiguration { Host = "localhost", Port = 587, Username = "user", Password = "secret", Sender = "notifications@mail.example" });
 
         service.SendEmail("someone@mail.example", new Email { Subject = subject, Body = "<p>Hello</p>" });
 

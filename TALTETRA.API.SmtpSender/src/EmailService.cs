@@ -11,7 +11,7 @@ namespace TALTETRA.API.SmtpSender
         public void SendEmail(string to, IEmailModel message) {
 
             using SmtpClient smtp = new SmtpClient(_smtpConfig.Host, _smtpConfig.Port);
-            smtp.Credentials = new NetworkCredential(_smtpConfig.Username, _smtpConfig.Hashword);
+            smtp.Credentials = new NetworkCredential(_smtpConfig.Username, _smtpConfig.Password);
             // The connection is always encrypted; the configured port must accept a secure
             // connection.
             smtp.EnableSsl = true;

@@ -643,7 +643,7 @@ namespace TALTETRA.NotificationUtility
 			var configuration = new EmailSmtpConfiguration
 			{
 				Username = Environment.GetEnvironmentVariable("SMTP_USERNAME"),
-				Hashword = Environment.GetEnvironmentVariable("SMTP_PASSWORD"),
+				Password = Environment.GetEnvironmentVariable("SMTP_PASSWORD"),
 				Host = Environment.GetEnvironmentVariable("SMTP_HOST") ?? "email-smtp.us-east-1.amazonaws.com",
 				Port = 587,
 				Sender = "notifications@mail.example",
