@@ -10,6 +10,6 @@ namespace TALTETRA.NotificationUtility
         /// single query-string value.
         /// </summary>
         public static string EncryptAndEncode(this string str) { return HttpUtility.UrlEncode(TALTETRA.EncryptionUtility.EncryptionUtility.Encrypt(str)); }
-        public static string EncryptAndEncode(this int str) { return HttpUtility.UrlEncode(TALTETRA.EncryptionUtility.EncryptionUtility.Encrypt(str.ToString())); }
+        public static string EncryptAndEncode(this int value) { return HttpUtility.UrlEncode(TALTETRA.EncryptionUtility.EncryptionUtility.Encrypt(value.ToString())); }
     }
 }

@@ -542,10 +542,9 @@ namespace TALTETRA.NotificationUtility
                             users = new List<int>();
                             // Spaces are kept, so "1, 2" parses because int.Parse allows
                             // surrounding whitespace. An empty item such as "1,,2" throws.
-                            var us = argument.Replace("&users=", "").Split(',');
-                            foreach (var usertId in us)
+                            foreach (var userId in argument.Replace("&users=", "").Split(','))
                             {
-                                users.Add(int.Parse(usertId));
+                                users.Add(int.Parse(userId));
                             }
                             break;
 
@@ -690,19 +689,19 @@ namespace TALTETRA.NotificationUtility
             return Get("Data Source=db-server.example\\notifications,1433;User Id=<db-user>;Database=TALTETRAProjectTracker;Password=<db-password>;Connect Timeout=180;");
         }
 
-        public static IEnumerable<Type> Get(string cnString)
+        public static IEnumerable<Type> Get(string connectionString)
         {
             var result = new List<Type>();
-            using (var dds = TALTETRA.DataStoreService.DataStoreService.Create(cnString))
+            using (var dataService = TALTETRA.DataStoreService.DataStoreService.Create(connectionString))
             {
                 // There is no ORDER BY, so the types come back in whatever order the database
                 // returns.
-                var dr = dds.Select("SELECT [NotificationTypeId] as Id, [Name] FROM [Notifications].[Type]");
-                while (dr.Read())
+                var reader = dataService.Select("SELECT [NotificationTypeId] as Id, [Name] FROM [Notifications].[Type]");
+                while (reader.Read())
                 {
                     // The id is read through its text form, so any numeric column type parses. A
                     // DBNull id gives "" and int.Parse throws.
-                    result.Add(new Type(int.Parse(dr["Id"].ToString()), dr["Name"].ToString()));
+                    result.Add(new Type(int.Parse(reader["Id"].ToString()), reader["Name"].ToString()));
                 }
             }
             return result;

@@ -95,11 +95,11 @@ namespace TALTETRA.NotificationUtility
 
 					using (var dataService = DataStoreService.Create(ConnectionString))
 					{
-						var rootChannelReader = dataService.Select("SELECT ChannelId FROM Notifications.ChannelType WHERE ChannelTypeId IN (" + typeString + ")");
+						var channelReader = dataService.Select("SELECT ChannelId FROM Notifications.ChannelType WHERE ChannelTypeId IN (" + typeString + ")");
 
-						while (rootChannelReader.HasRows && rootChannelReader.Read())
+						while (channelReader.HasRows && channelReader.Read())
 						{
-							channelSplit.Add(int.Parse(rootChannelReader["ChannelId"].ToString()));
+							channelSplit.Add(int.Parse(channelReader["ChannelId"].ToString()));
 						}
 					}
 				}
@@ -116,12 +116,12 @@ namespace TALTETRA.NotificationUtility
 
 					using (var dataService = DataStoreService.Create(ConnectionString))
 					{
-						using (var rootUserReader = dataService.Select("SELECT UserId FROM Notifications.ChannelUser WHERE NotificationChannelId IN (" + channelString + ")"))
+						using (var userReader = dataService.Select("SELECT UserId FROM Notifications.ChannelUser WHERE NotificationChannelId IN (" + channelString + ")"))
 						{
 
-							while (rootUserReader.HasRows && rootUserReader.Read())
+							while (userReader.HasRows && userReader.Read())
 							{
-								userList.Add(int.Parse(rootUserReader["UserId"].ToString()));
+								userList.Add(int.Parse(userReader["UserId"].ToString()));
 							}
 						}
 					}
@@ -136,14 +136,14 @@ namespace TALTETRA.NotificationUtility
 
 				using var dataService1 = DataStoreService.Create(ConnectionString);
 
-				var insertRoot = $"INSERT INTO [Notifications].[Notification] (NotificationTypeId, Title, Message, Item, ItemTypeId, CreatedDate, CreatedBy) " +
+				var insertNotification = $"INSERT INTO [Notifications].[Notification] (NotificationTypeId, Title, Message, Item, ItemTypeId, CreatedDate, CreatedBy) " +
 				                 $"VALUES ({(int)notificationType}, '{subject?.Replace("'", "''")}', '{message?.Replace("'", "''")}', '{relatedItem?.Replace("'", "''")}', {(int)relatedItemTypeId}, '{DateTime.UtcNow.ToString("yyyy-MM-dd HH:mm:ss")}', {createdBy});";
 
-				var notificationId = dataService1.Insert(insertRoot);
+				var notificationId = dataService1.Insert(insertNotification);
 
 				if (notificationId == -1)
 				{
-					throw new Exception("Failed to add Notification: SQL statement - " + insertRoot);
+					throw new Exception("Failed to add Notification: SQL statement - " + insertNotification);
 				}
 
 				foreach (var contactId in clientContactList)
@@ -161,7 +161,7 @@ namespace TALTETRA.NotificationUtility
 
 				foreach (var userId in userList)
 				{
-					var notificationMediumList = new List<Object>();
+					var preferences = new List<Object>();
 
 					using (var preferenceReader  = dataService1.Select("SELECT * FROM Notifications.Preference WHERE UserId = " + userId))
 					{
@@ -182,11 +182,11 @@ namespace TALTETRA.NotificationUtility
 								AvailabilityEndTime = TimeSpan.Parse(preferenceReader["AvailabilityEndTime"].ToString())
 							};
 
-							notificationMediumList.Add(preference);
+							preferences.Add(preference);
 						}
 					}
 
-					foreach (dynamic preference in notificationMediumList)
+					foreach (dynamic preference in preferences)
 					{
 						var dayOfWeek = DateTime.UtcNow.DayOfWeek;
 						
@@ -327,8 +327,8 @@ namespace TALTETRA.NotificationUtility
 		
 		public Notification DecryptAndGetHubNotification(string encryptedUserNotificationId)
 		{
-			int userNotificationid = int.Parse(EncryptionUtility.Decrypt(encryptedUserNotificationId));
-			return GetHubNotification(userNotificationid);
+			int userNotificationId = int.Parse(EncryptionUtility.Decrypt(encryptedUserNotificationId));
+			return GetHubNotification(userNotificationId);
 		}
 		
 		public Notification GetHubNotification(int userNotificationId)
@@ -655,13 +655,13 @@ namespace TALTETRA.NotificationUtility
 			{
 				using (var dataService = DataStoreService.Create(ConnectionString))
 				{
-					var selectRoot = "SELECT EmailAddress FROM dbo.Users WHERE Id = " + string.Join(" OR Id = ", emailRequest.UserIds) + " AND IsWithTALTETRA = 1";
+					var selectString = "SELECT EmailAddress FROM dbo.Users WHERE Id = " + string.Join(" OR Id = ", emailRequest.UserIds) + " AND IsWithTALTETRA = 1";
 
-					var rootReader = dataService.Select(selectRoot);
+					var reader = dataService.Select(selectString);
 
-					while (rootReader.Read() && rootReader.HasRows)
+					while (reader.Read() && reader.HasRows)
 					{
-						emails.Add(rootReader["EmailAddress"].ToString());
+						emails.Add(reader["EmailAddress"].ToString());
 					}
 				}
 			}
@@ -691,13 +691,13 @@ namespace TALTETRA.NotificationUtility
 			{
 				using (var dataService = DataStoreService.Create(ConnectionString))
 				{
-					var selectRoot = "SELECT CellPhone FROM dbo.Users WHERE Id = " + string.Join(" OR Id = ", textRequest.UserIds) + " AND IsWithTALTETRA = 1";
+					var selectString = "SELECT CellPhone FROM dbo.Users WHERE Id = " + string.Join(" OR Id = ", textRequest.UserIds) + " AND IsWithTALTETRA = 1";
 
-					var rootReader = dataService.Select(selectRoot);
+					var reader = dataService.Select(selectString);
 
-					while (rootReader.Read() && rootReader.HasRows)
+					while (reader.Read() && reader.HasRows)
 					{
-						smsList.Add(rootReader["CellPhone"].ToString());
+						smsList.Add(reader["CellPhone"].ToString());
 					}
 				}
 			}

@@ -67,9 +67,9 @@ public class NotificationRequest : INotificationRequest
             && ClientContactIds.Count > 0)
         {
             var stringList = new List<string>();
-            foreach (var num in ClientContactIds)
+            foreach (var id in ClientContactIds)
             {
-                stringList.Add(num.ToString());
+                stringList.Add(id.ToString());
             }
             // Ids are joined before encryption, so [3, 7] is sent as one encrypted value of "3,7",
             // not as two fields.
@@ -94,9 +94,9 @@ public class NotificationRequest : INotificationRequest
             && UserIds.Count > 0)
         {
             var stringList = new List<string>();
-            foreach (var num in UserIds)
+            foreach (var id in UserIds)
             {
-                stringList.Add(num.ToString());
+                stringList.Add(id.ToString());
             }
             argument += string.Format(
                 "&users={0}",
@@ -119,9 +119,9 @@ public class NotificationRequest : INotificationRequest
             && ChannelIds.Count > 0)
         {
             var stringList = new List<string>();
-            foreach (var num in ChannelIds)
+            foreach (var id in ChannelIds)
             {
-                stringList.Add(num.ToString());
+                stringList.Add(id.ToString());
             }
             argument += string.Format(
                 "&channels={0}",
@@ -144,9 +144,9 @@ public class NotificationRequest : INotificationRequest
             && TypeIds.Count > 0)
         {
             var stringList = new List<string>();
-            foreach (var num in TypeIds)
+            foreach (var id in TypeIds)
             {
-                stringList.Add(num.ToString());
+                stringList.Add(id.ToString());
             }
             argument += string.Format(
                 "&types={0}",
