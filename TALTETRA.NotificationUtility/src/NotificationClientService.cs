@@ -428,7 +428,7 @@ namespace TALTETRA.NotificationUtility
     {
         #region Properties
 
-        public int NotificationType => 2;
+        public int NotificationType => (int)Enums.RequestType.Email;
 
         public List<string> EmailAddresses { get; set; }
         public string Subject { get; set; }
@@ -503,7 +503,7 @@ namespace TALTETRA.NotificationUtility
     {
         #region Properties
 
-        public int NotificationType => 1;
+        public int NotificationType => (int)Enums.RequestType.Hub;
 
         /// <summary>
         /// Type here is the class declared below, not System.Type.
@@ -610,7 +610,7 @@ namespace TALTETRA.NotificationUtility
     {
         #region Properties
 
-        public int NotificationType => 3;
+        public int NotificationType => (int)Enums.RequestType.Text;
 
         public List<string> PhoneNumbers { get; set; }
 
