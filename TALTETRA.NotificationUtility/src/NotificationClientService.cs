@@ -360,7 +360,7 @@ namespace TALTETRA.NotificationUtility
                 HttpClient.DefaultProxy = new WebProxy(NotificationConfiguration.ProxyUrl, false, new string[] { }, new NetworkCredential(NotificationConfiguration.ProxyUsername,NotificationConfiguration.ProxyPassword));
             }
 
-            using HttpClient client = new HttpClient();
+            using (HttpClient client = new HttpClient())
             {
                 // GetStringAsync throws on a non-success status code, so only bodies of successful
                 // responses are returned. A new client is created and disposed for each call.
