@@ -137,7 +137,7 @@ namespace TALTETRA.NotificationUtility
 				using var dataService1 = DataStoreService.Create(ConnectionString);
 
 				var insertNotification = $"INSERT INTO [Notifications].[Notification] (NotificationTypeId, Title, Message, Item, ItemTypeId, CreatedDate, CreatedBy) " +
-				                 $"VALUES ({(int)notificationType}, '{subject?.Replace("'", "''")}', '{message?.Replace("'", "''")}', '{relatedItem?.Replace("'", "''")}', {(int)relatedItemTypeId}, '{DateTime.UtcNow.ToString("yyyy-MM-dd HH:mm:ss")}', {createdBy});";
+				                         $"VALUES ({(int)notificationType}, '{subject?.Replace("'", "''")}', '{message?.Replace("'", "''")}', '{relatedItem?.Replace("'", "''")}', {(int)relatedItemTypeId}, '{DateTime.UtcNow.ToString("yyyy-MM-dd HH:mm:ss")}', {createdBy});";
 
 				var notificationId = dataService1.Insert(insertNotification);
 
